@@ -56,12 +56,14 @@ namespace ClientGateway
 
         /// <summary>
         /// The values are kept so InicializaServer can build a fresh channel to the same endpoint.
-        /// The old channel is replaced without being closed.
+        /// The old channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IRemoteAppService>(valueA, valueB).Channel;
         }
 
