@@ -69,10 +69,9 @@ namespace ClientGateway
 
         #region IAppServer Members
         /// <summary>
-        /// On a communication or timeout failure this reconnects and sends the same delta once
-        /// more. If the first attempt was applied on the server before the reply was lost, the
-        /// updates are applied twice. A failure on the retry leaves the method as a raw exception,
-        /// not a COMException.
+        /// On a communication or timeout failure this reconnects but does not send the delta again,
+        /// since the server may have applied it before the reply was lost: the failure is raised
+        /// as a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -89,21 +88,15 @@ namespace ClientGateway
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                Object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return System.DBNull.Value;
-                return result;
+                throw new COMException(ex.Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                Object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return System.DBNull.Value;
-                return result;
+                throw new COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -509,9 +502,8 @@ namespace ClientGateway
         }
 
         /// <summary>
-        /// Retries once after a reconnect, both on a communication failure and on a timeout. As
-        /// with AS_ApplyUpdates, a statement that had already executed before the reply was lost
-        /// runs a second time.
+        /// Reconnects after a communication failure or a timeout but, as with AS_ApplyUpdates, does
+        /// not run the statement again, since it may have executed before the reply was lost.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out String pStError)
         {
@@ -527,23 +519,15 @@ namespace ClientGateway
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                object[] Parametros = ((object[])pDataIN);
-                object[] opDataOUT;
-                int retorno = com.EjecutarSQL(Parametros, out opDataOUT, out pStError);
-                pDataOUT = opDataOUT;
-                return retorno;
+                throw new COMException(ex.GetType().FullName + "  " + this.Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object[] Parametros = ((object[])pDataIN);
-                object[] opDataOUT;
-                int retorno = com.EjecutarSQL(Parametros, out opDataOUT, out pStError);
-                pDataOUT = opDataOUT;
-                return retorno;
+                throw new COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {

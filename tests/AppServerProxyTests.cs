@@ -85,6 +85,11 @@ namespace ClientGateway.Tests
             Assert.Equal(new object[] { new object[] { 3L } }, Sql(proxy, "SELECT COUNT(*) FROM clientes"));
             var ex = Assert.Throws<COMException>(() => proxy.AS_Execute("clientes", "DELETE FROM nada", ref parameters, ref owner));
             Assert.Contains("no such table: nada", ex.Message);
+            using var relay = new Relay(server.Port);
+            var lossy = server.Login(relay.Port);
+            relay.LoseNextReply = true;
+            Assert.Throws<COMException>(() => lossy.AS_ApplyUpdates("clientes", new object[] { new object[] { 4, "Ivan" } }, -1, out errors, ref owner));
+            Assert.Equal(new object[] { new object[] { 4L } }, Sql(lossy, "SELECT COUNT(*) FROM clientes"));
         }
 
         [Fact]
@@ -95,6 +100,12 @@ namespace ClientGateway.Tests
             Assert.Equal(new object[] { new object[] { 42L } }, Sql(proxy, "SELECT ? + 1", 41));
             Assert.Equal(1, proxy.EjecutarSQL(new object[] { "SELECT * FROM nada" }, out object rows, out string error));
             Assert.Contains("no such table: nada", error);
+            Sql(proxy, "CREATE TABLE notas (texto)");
+            using var relay = new Relay(server.Port);
+            var lossy = server.Login(relay.Port);
+            relay.LoseNextReply = true;
+            Assert.Throws<COMException>(() => lossy.EjecutarSQL(new object[] { "INSERT INTO notas VALUES ('hola')" }, out rows, out error));
+            Assert.Equal(new object[] { new object[] { 1L } }, Sql(lossy, "SELECT COUNT(*) FROM notas"));
         }
 
         [Fact]
@@ -122,7 +133,7 @@ namespace ClientGateway.Tests
             server.Restart("secreto");
             Assert.Contains("salidas", (string)proxy.AS_GetProviderNames());
             server.Restart("secreto");
-            Assert.Equal(new object[] { new object[] { 1L } }, Sql(proxy, "SELECT 1"));
+            Assert.Throws<COMException>(() => Sql(proxy, "SELECT 1"));
             server.Restart("secreto");
             object owner = null, parameters = DBNull.Value;
             Assert.Throws<COMException>(() => proxy.AS_Execute("salidas", "DELETE FROM salidas", ref parameters, ref owner));

@@ -47,16 +47,16 @@ namespace ClientGateway.Tests
             Start(password);
         }
 
-        public AppServerProxy Connect()
+        public AppServerProxy Connect(string port = null)
         {
             var proxy = new AppServerProxy();
-            proxy.Set_Appserver("localhost", Port);
+            proxy.Set_Appserver("localhost", port ?? Port);
             return proxy;
         }
 
-        public AppServerProxy Login()
+        public AppServerProxy Login(string port = null)
         {
-            var proxy = Connect();
+            var proxy = Connect(port);
             Assert.Equal(0, proxy.ProgramLogin(new object[] { "admin", "secreto" }, out _, out _));
             return proxy;
         }

@@ -100,6 +100,9 @@ namespace AppServer
             string address = "net.tcp://127.0.0.1:" + args[0] + "/";
             host.AddServiceEndpoint(typeof(IMessageService), new NetTcpBinding(SecurityMode.None), address);
             host.Open();
+            // Messages sent through a relay on another port are answered too.
+            foreach (System.ServiceModel.Dispatcher.ChannelDispatcher channels in host.ChannelDispatchers)
+                channels.Endpoints[0].AddressFilter = new System.ServiceModel.Dispatcher.MatchAllMessageFilter();
             Console.WriteLine("AppServer listening on " + address);
             Thread.Sleep(Timeout.Infinite);
         }
