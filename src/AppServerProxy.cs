@@ -25,8 +25,8 @@ namespace ClientGateway
         private object g_data_in = null;
         private object g_data_out = null;
         private String g_Txterror = null;
-        private String g_valueA = null;
-        private String g_valueB = null;
+        private String g_host = null;
+        private String g_port = null;
         /// <summary>
         /// User-facing text appended to the exception type name on timeout and communication
         /// failures that are not retried.
@@ -45,7 +45,7 @@ namespace ClientGateway
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Writes into g_data_out and g_Txterror, so a reconnect overwrites whatever the
             // previous login left there.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -60,8 +60,8 @@ namespace ClientGateway
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IRemoteAppService>(valueA, valueB).Channel;
