@@ -101,8 +101,8 @@ namespace AppServer
             host.AddServiceEndpoint(typeof(IMessageService), new NetTcpBinding(SecurityMode.None), address);
             host.Open();
             // Messages sent through a relay on another port are answered too.
-            foreach (System.ServiceModel.Dispatcher.ChannelDispatcher channels in host.ChannelDispatchers)
-                channels.Endpoints[0].AddressFilter = new System.ServiceModel.Dispatcher.MatchAllMessageFilter();
+            foreach (System.ServiceModel.Dispatcher.ChannelDispatcher channelDispatcher in host.ChannelDispatchers)
+                channelDispatcher.Endpoints[0].AddressFilter = new System.ServiceModel.Dispatcher.MatchAllMessageFilter();
             Console.WriteLine("AppServer listening on " + address);
             Thread.Sleep(Timeout.Infinite);
         }
